@@ -1,0 +1,18 @@
+namespace BusinessRules.Scanning.AcceptedDomains
+{
+    using BackupServices.ClientFacade;
+
+    public static class AcceptedDomainsProviderExtensions
+    {
+        /// <summary>
+        /// Any sender outside the accepted domains, including an empty list, is classed as
+        /// External.
+        /// </summary>
+        public static QuarantineBackupMetadata.SenderType GetSenderType(this IAcceptedDomainsProvider domainsProvider, string mailSender)
+        {
+            return domainsProvider.IsAddressInternal(mailSender)
+                ? QuarantineBackupMetadata.SenderType.Internal
+                : QuarantineBackupMetadata.SenderType.External;
+        }
+    }
+}

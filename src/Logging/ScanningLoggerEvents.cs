@@ -1,0 +1,12 @@
+namespace BusinessRules.Scanning.Logging
+{
+    /// <summary>
+    /// Values have no explicit numbers, so reordering changes them.
+    /// </summary>
+    public enum ScanningLoggerEvents
+    {
+        BasesCorrupted, 
+        
+        MessageProcessed
+    }
+}
