@@ -3,6 +3,7 @@ using BackupServices.ClientFacade.QuarantineBackupMetadata;
 using BusinessRules.Scanning.AcceptedDomains;
 using Common;
 
+using Enterprise.Common;
 using Enterprise.Common.Logging;
 using Enterprise.Configuration;
 using Enterprise.ObjectStore;

@@ -1,5 +1,10 @@
 namespace BusinessRules.Scanning
 {
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    using Enterprise.Common.Collections;
     using Enterprise.Notifications;
     using Enterprise.Notifications.Providers;
 
@@ -29,5 +34,19 @@ namespace BusinessRules.Scanning
         private const string Headers = "HEADERS";
 
         private const string BackupStatus = "BACKUP_STATUS";
+
+        public MessageScanEntityValueProvider(TScanContext scanContext)
+            : base(new Dictionary<string, Func<object>>
+            {
+                { Subject, () => scanContext.OriginalSubject },
+                { From, () => scanContext.Message.From },
+                { To, () => scanContext.Message.To },
+                { Cc, () => scanContext.Message.Cc },
+                { Received, () => scanContext.Message.DeliveryTime },
+                { Headers, () => scanContext.Message.OriginalHeaders.Select(header => header.Name + ": " + header.Value).JoinToString(Environment.NewLine) },
+                { BackupStatus, () => scanContext.WasBackuped }
+            })
+        {
+        }
     }
 }

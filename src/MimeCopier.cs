@@ -15,7 +15,7 @@ namespace BusinessRules.Scanning
     /// </summary>
     public sealed class MimeCopier:IMimeCopier
     {
-        private static readonly Encoding ExtendedAscii = Encoding.GetEncoding(1252);
+        private static readonly Encoding ExtendedAscii = CodePagesEncodingProvider.Instance.GetEncoding(1252);
         private const int BufferSize = 1024;
         #region Public Methods
 

@@ -52,7 +52,7 @@ namespace BusinessRules.Scanning
 
         #region Public Methods
 
-        public static bool IsSystemAddress(string address)
+        public static bool IsSystemAddress(this string address)
         {
             // Returns true if at least one pattern matches; a null address makes Regex.IsMatch
             // throw.

@@ -14,7 +14,7 @@ namespace BusinessRules.Scanning
         /// </summary>
         /// <param name="typeName">Name of the type.</param>
         /// <returns>The normalized type name.</returns>
-        public static string TypeNameNormalize(string typeName)
+        public static string TypeNameNormalize(this string typeName)
         {
             // Names without an underscore are returned unchanged; a null name throws.
             if (!typeName.Contains("_"))

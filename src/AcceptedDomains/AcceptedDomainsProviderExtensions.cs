@@ -1,6 +1,6 @@
 namespace BusinessRules.Scanning.AcceptedDomains
 {
-    using BackupServices.ClientFacade;
+    using QuarantineBackupMetadata = BackupServices.ClientFacade.QuarantineBackupMetadata;
 
     public static class AcceptedDomainsProviderExtensions
     {
