@@ -47,7 +47,9 @@ namespace Enterprise.Common.Threading
         private CancellationTokenSource Schedule(TimeSpan delay, Action job, bool periodic)
         {
             var cancellation = new CancellationTokenSource();
-            Run(delay, job, periodic, cancellation.Token);
+            // Started on the thread pool, so the job does not count as pending work of the caller's
+            // SynchronizationContext (a test runner's context would wait for it forever).
+            Task.Run(() => Run(delay, job, periodic, cancellation.Token));
             return cancellation;
         }
 
