@@ -47,16 +47,16 @@ namespace Enterprise.Common.Threading
         private CancellationTokenSource Schedule(TimeSpan delay, Action job, bool periodic)
         {
             var cancellation = new CancellationTokenSource();
-            // Started on the thread pool, so the job does not count as pending work of the caller's
-            // SynchronizationContext (a test runner's context would wait for it forever).
-            Task.Run(() => Run(delay, job, periodic, cancellation.Token));
+            _ = Run(delay, job, periodic, cancellation.Token);
             return cancellation;
         }
 
         /// <summary>
-        /// A job that throws is logged and, when periodic, runs again at the next period.
+        /// A job that throws is logged and, when periodic, runs again at the next period. Returns a
+        /// task rather than void, so the caller's SynchronizationContext does not wait for a job
+        /// that never ends.
         /// </summary>
-        private async void Run(TimeSpan delay, Action job, bool periodic, CancellationToken cancellationToken)
+        private async Task Run(TimeSpan delay, Action job, bool periodic, CancellationToken cancellationToken)
         {
             try
             {
