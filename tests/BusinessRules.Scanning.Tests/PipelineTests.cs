@@ -146,14 +146,13 @@ namespace BusinessRules.Scanning.Tests
         public void DeadlockWatcher_DumpsReportsAndEndsAProcessWhoseWorkOverruns()
         {
             var helper = Path.Combine(AppContext.BaseDirectory, "DeadlockHelper.dll");
-            using (var process = Process.Start(new ProcessStartInfo("dotnet", new[] { helper, _folder.Path }) { RedirectStandardOutput = true, RedirectStandardError = true }))
+            using (var process = Process.Start(new ProcessStartInfo("dotnet", new[] { helper, _folder.Path }) { RedirectStandardError = true }))
             {
-                var output = process.StandardOutput.ReadToEndAsync();
                 var error = process.StandardError.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
 
                 Assert.NotEqual(0, process.ExitCode);
-                Assert.Contains("Probable deadlock detected", error + output.Result);
+                Assert.Contains("Probable deadlock detected", error);
             }
 
             Assert.Single(Directory.GetFiles(_folder.Path, "*.dmp"), dump => new FileInfo(dump).Length > 0);
