@@ -33,8 +33,11 @@ namespace Common.Emailing
 
     public class EmailTextParser
     {
+        private static readonly HashSet<string> BlockElements = new HashSet<string> { "p", "div", "br", "tr", "td", "th", "li", "h1", "h2", "h3", "h4", "h5", "h6" };
+
         /// <summary>
-        /// Plain text is returned as it is; HTML is reduced to its text with entities decoded.
+        /// Plain text is returned as it is; HTML is reduced to its text with entities decoded, and
+        /// a line break after each block so that the text of separate blocks does not run together.
         /// </summary>
         public string Parse(string text, EmailTextFormat format)
         {
@@ -45,6 +48,11 @@ namespace Common.Emailing
 
             var document = new HtmlDocument();
             document.LoadHtml(text);
+            foreach (var block in document.DocumentNode.Descendants().Where(node => BlockElements.Contains(node.Name)).ToList())
+            {
+                block.ParentNode.InsertAfter(document.CreateTextNode("\n"), block);
+            }
+
             return HtmlEntity.DeEntitize(document.DocumentNode.InnerText);
         }
     }

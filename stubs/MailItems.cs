@@ -52,7 +52,7 @@ namespace InterceptorContext
                 Mime = mime,
                 Path = path,
                 Size = new FileInfo(path).Length,
-                Subject = mime.Subject,
+                Subject = mime.Subject ?? string.Empty,
                 From = mime.From.Mailboxes.Select(mailbox => mailbox.Address).FirstOrDefault(),
                 To = mime.To.Mailboxes.Select(mailbox => mailbox.Address).JoinEmails(),
                 Cc = mime.Cc.Mailboxes.Select(mailbox => mailbox.Address).JoinEmails(),

@@ -37,12 +37,12 @@ namespace BusinessRules.Scanning.Tests
         [Fact]
         public void Scan_FindsKeywordsInTheSubjectAndInHtmlAndPlainBodies()
         {
-            var message = new MessageToScan("Quarterly report", new[] { Store("<p>Invoice &amp; payment due</p>", EmailTextFormat.Html), Store("See the figures.", EmailTextFormat.PlainText) });
+            var message = new MessageToScan("Quarterly report", new[] { Store("<p>R&amp;D</p><p>Payment due</p>", EmailTextFormat.Html), Store("See the figures.", EmailTextFormat.PlainText) });
 
-            var result = _scanner.Scan(message, new[] { "invoice", @"pay\w+", "quarterly", "absent" }, Settings);
+            var result = _scanner.Scan(message, new[] { "r&d", @"\bpayment\b", "quarterly", "figures", "absent" }, Settings);
 
             Assert.Equal(
-                new[] { "invoice Detected Invoice", @"pay\w+ Detected payment", "quarterly Detected Quarterly", "absent Clean " },
+                new[] { "r&d Detected R&D", @"\bpayment\b Detected Payment", "quarterly Detected Quarterly", "figures Detected figures", "absent Clean " },
                 result.ResultsPerKeyword.Select(keyword => $"{keyword.Keyword} {keyword.Verdict} {string.Join(",", keyword.Detects)}"));
             Assert.False(result.IsTimeout);
         }

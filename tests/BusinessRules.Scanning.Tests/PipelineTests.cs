@@ -136,10 +136,13 @@ namespace BusinessRules.Scanning.Tests
         [Fact]
         public void DeadlockWatcher_CancelsItsTimerWhenTheWorkFinishesInTime()
         {
-            var watcher = new DeadlockWatcher(new DelayedJobExecuter(_logger), TimeSpan.FromMilliseconds(200), null, null, null);
+            var failureLog = new FailureLog(_folder.File("failures.log"));
+            var watcher = new DeadlockWatcher(new DelayedJobExecuter(_logger), TimeSpan.FromMilliseconds(200), new CrashDumpCreator(_folder.Path, _logger), failureLog, failureLog);
 
             Assert.Equal(42, watcher.Execute(() => 42));
             Thread.Sleep(400);
+
+            Assert.Empty(Directory.GetFiles(_folder.Path));
         }
 
         [Fact]
