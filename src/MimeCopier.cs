@@ -38,7 +38,7 @@ namespace BusinessRules.Scanning
             {
                 // New headers are written first, ahead of all copied headers.
                 headersToUpdate.ForEach(headerToAdd => WriteHeader(outputWriter, headerToAdd.Name, headerToAdd.Value));
-                // Original lines whose names start with a header being replaced are dropped,
+                // Original lines whose names equal a header being replaced are dropped,
                 // together with their folded lines.
                 CopyHeadersPart(headersToUpdate, textReader, outputWriter);
                 CopyBodyPart(textReader, outputWriter);
@@ -72,8 +72,9 @@ namespace BusinessRules.Scanning
                     break;
                 }
 
-                // Prefix match, so updating "X-A" also drops an original "X-AB" header.
-                multilineMode = headersToUpdate.FirstOrDefault(headerToUpdate => line?.StartsWith(headerToUpdate.Name, StringComparison.OrdinalIgnoreCase) ?? false) != null;
+                // The name before the colon must match whole, so updating "X-A" keeps an original
+                // "X-AB" header.
+                multilineMode = headersToUpdate.FirstOrDefault(headerToUpdate => line?.Split(':')[0].TrimEnd().Equals(headerToUpdate.Name, StringComparison.OrdinalIgnoreCase) ?? false) != null;
                 if (multilineMode == false)
                 {
                     outputWriter.WriteLine(line);

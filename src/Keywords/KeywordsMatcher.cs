@@ -21,13 +21,12 @@ namespace BusinessRules.Scanning.Keywords
 
         private static Regex CreateRegex(string keyword, TimeSpan matchTimeout)
         {
-            // Regexes are cached by keyword text only, so the timeout of the first call for a
-            // keyword stays in effect for all later calls.
+            // Regexes are cached by keyword text and timeout, so a changed timeout builds a new one.
             return RegexCache.GetValue(
-                keyword, 
+                Tuple.Create(keyword, matchTimeout), 
                 () => new Regex(keyword, RegexOptions.Compiled | RegexOptions.IgnoreCase, matchTimeout));
         }
 
-        private static readonly ConcurrentMemoizer<string, Regex> RegexCache = new ConcurrentMemoizer<string, Regex>();
+        private static readonly ConcurrentMemoizer<Tuple<string, TimeSpan>, Regex> RegexCache = new ConcurrentMemoizer<Tuple<string, TimeSpan>, Regex>();
     }
 }

@@ -21,8 +21,7 @@ namespace BusinessRules.Scanning.Logging
 
         protected override void WriteComponentLogger(ScanningLoggerMessage message)
         {
-            // The entry is one line; the separators before InterceptorName and Sender Type have no
-            // leading space, so these run into the previous value.
+            // The entry is one line.
             ComponentLogger.Write(
                 EventSeverity.Information,
                 MessageProcessedRole +
@@ -33,8 +32,8 @@ namespace BusinessRules.Scanning.Logging
                 " From:\t" + message.From +
                 " To: " + message.To +
                 " Subject:\t" + message.Subject +
-                "InterceptorName: " + message.InterceptorName +
-                "Sender Type: " + message.SenderType +
+                " InterceptorName: " + message.InterceptorName +
+                " Sender Type: " + message.SenderType +
                 ".");
         }
 

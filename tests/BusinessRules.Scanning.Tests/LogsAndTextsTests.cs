@@ -40,7 +40,7 @@ namespace BusinessRules.Scanning.Tests
                 Assert.Equal(new[]
                 {
                     "Information MessageProcessed: Disinfected",
-                    "Information Processed. MessageId: m1 Verdict: Infected Product verdict: Disinfected Action performed: Block From:\ta@c To: b@d Subject:\tHiInterceptorName: TransportSender Type: Internal.",
+                    "Information Processed. MessageId: m1 Verdict: Infected Product verdict: Disinfected Action performed: Block From:\ta@c To: b@d Subject:\tHi InterceptorName: Transport Sender Type: Internal.",
                     "Information MessageProcessed: Clean"
                 }, Lines(log).Take(3));
                 Assert.Equal("2026-12-13 10:00:00.000,00:00:01.500,m1,a@c,b@d,,Hi,0,Infected,EICAR,,01/01/0001 00:00:00,01/01/0001 00:00:00,Transport,Antivirus,Block,Email,,,Signature,Internal,Full,,Disinfected",

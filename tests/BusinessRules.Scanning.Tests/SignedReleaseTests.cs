@@ -130,7 +130,7 @@ namespace BusinessRules.Scanning.Tests
         {
             var nl = Environment.NewLine;
             var body = new byte[] { 0x80, 0xE9, 0xFF, 13, 10 };
-            var source = new MemoryStream(Encoding.ASCII.GetBytes("Subject: old\r\n\tfolded\r\nX-Keep: 1\r\n 2\r\n\r\n").Concat(body).ToArray());
+            var source = new MemoryStream(Encoding.ASCII.GetBytes("Subject: old\r\n\tfolded\r\nX-Keep: 1\r\n 2\r\nX-Maxed: 3\r\n\tz\r\n\r\n").Concat(body).ToArray());
             var destination = new MemoryStream();
             var a = new string('a', 127);
 
@@ -142,7 +142,7 @@ namespace BusinessRules.Scanning.Tests
             });
 
             var expected = "Subject: new" + nl + "X-Long: " + a + nl + "\t" + a + nl + "\tbb" + nl
-                + "X-Max: " + new string('m', 249) + nl + "X-Keep: 1" + nl + " 2" + nl + nl;
+                + "X-Max: " + new string('m', 249) + nl + "X-Keep: 1" + nl + " 2" + nl + "X-Maxed: 3" + nl + "\tz" + nl + nl;
             Assert.Equal(Encoding.ASCII.GetBytes(expected).Concat(body).ToArray(), destination.ToArray());
         }
     }
