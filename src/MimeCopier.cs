@@ -63,7 +63,7 @@ namespace BusinessRules.Scanning
 
                 // A blank line ends the headers and is copied; end of stream also ends the loop
                 // without writing anything.
-                if (IsEndOfHeadersRiched(line))
+                if (IsEndOfHeadersReached(line))
                 {
                     if (line != null)
                     {
@@ -123,7 +123,7 @@ namespace BusinessRules.Scanning
             return new StreamReader(sourceStream, ExtendedAscii, true, BufferSize, true);
         }
 
-        private static bool IsEndOfHeadersRiched(string headerLine)
+        private static bool IsEndOfHeadersReached(string headerLine)
         {
             return string.IsNullOrEmpty(headerLine);
         }

@@ -52,9 +52,8 @@ namespace BusinessRules.Scanning
         /// <returns>True if CanProcess otherwise False.</returns>
         protected sealed override bool MustMessageBeSkipped(TMessage message)
         {
-            // Despite the variable name, true here means every recipient matched the whitelist.
-            var isMessageOnBlackList = AreAllRecipientsWhiteListed(message);
-            if (isMessageOnBlackList)
+            var areAllRecipientsWhiteListed = AreAllRecipientsWhiteListed(message);
+            if (areAllRecipientsWhiteListed)
             {
                 _reactiveTestsLogger.Write(MessageFilterEvents.WhiteListSkipped);
 
@@ -65,7 +64,7 @@ namespace BusinessRules.Scanning
                 _logger.WriteInformation(logMessage);
             }
             // True tells the preprocess chain to skip scanning this message.
-            return isMessageOnBlackList;
+            return areAllRecipientsWhiteListed;
         }
 
         protected virtual bool AreAllRecipientsWhiteListed(TMessage message)

@@ -30,10 +30,10 @@ namespace BusinessRules.Scanning
 				// is returned.
 				_infrequentDoer.InfrequentDo(delegate
 				{
-					_pathToReplyDirectory = GetReplayDirectoryPath();
+					_pathToReplayDirectory = GetReplayDirectoryPath();
 				});
 
-				return _pathToReplyDirectory;
+				return _pathToReplayDirectory;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace BusinessRules.Scanning
 
 		private readonly IComponentLogger _logger;
 
-		private string _pathToReplyDirectory;
+		private string _pathToReplayDirectory;
 
 		private readonly string _getReplayPathCommandlet;
 
