@@ -37,7 +37,7 @@ namespace BusinessRules.Scanning
 			set
 			{
 				_serverProductInstallation = value;
-				_serverIdHeader = new MessageHeader("X-KSE-SignatureGenerationServerId", _serverProductInstallation.ServerIdentifier);
+				_serverIdHeader = new MessageHeader(SignatureHeadersHelper.ServerIdHeader, _serverProductInstallation.ServerIdentifier);
 			}
 		}
 
@@ -45,9 +45,9 @@ namespace BusinessRules.Scanning
 		{
 			// Uses the invariant culture so the validator can parse the stamp the same way on any
 			// locale.
-			var time = new MessageHeader("X-KSE-SignatureGenerationTimeStamp", _currentTimeProvider.GetCurrentUtcTime().ToString(CultureInfo.InvariantCulture));
+			var time = new MessageHeader(SignatureHeadersHelper.TimeStampHeader, _currentTimeProvider.GetCurrentUtcTime().ToString(CultureInfo.InvariantCulture));
 			// A new message id per call, so each signature covers unique data.
-			var messageId = new MessageHeader("message-id", Guid.NewGuid().ToString());
+			var messageId = new MessageHeader(SignatureHeadersHelper.MessageIdHeader, Guid.NewGuid().ToString());
 			
 			// The validator builds the same byte sequence from the received headers, so both sides
 			// must use GetHeadersData.
@@ -55,7 +55,7 @@ namespace BusinessRules.Scanning
 
 			_logger.WriteVerbose($"Generating signature for message {messageId.Value}. From: {from}, To: {to}, Subject: {subject}");
 			var signature = new MessageHeader(
-				"X-KSE-Signature",
+				SignatureHeadersHelper.SignatureHeader,
 				Convert.ToBase64String(_signatureManager.GetSignature(headersData, PrivateKeySubset.Key.ToArray())));
 
 			return new ReleaseAsIsAdditionalHeaders(messageId, time, _serverIdHeader, signature);
