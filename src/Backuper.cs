@@ -139,9 +139,8 @@ namespace BusinessRules.Scanning
         private QuarantineMetadataPayload FillCommonMetadata(string originalSubject, IStoreObject storeObject,
             IMessage message)
         {
-            var messageSize = storeObject.Size;
             // This time replaces submit or delivery times that cannot be stored as SQL dates.
-            var dateNow = Parameters.CurrentTimeProvider.GetCurrentUtcTime(); ;
+            var dateNow = Parameters.CurrentTimeProvider.GetCurrentUtcTime();
 
             var payload = new QuarantineMetadataPayload
             {
@@ -149,7 +148,7 @@ namespace BusinessRules.Scanning
                 TimeSent = message.SubmitTime.GetSqlValidDateTimeOrDefault(dateNow),
                 Subject = originalSubject,
                 FromAddress = message.From,
-                Size = messageSize,
+                Size = storeObject.Size,
                 TimeReceived = message.DeliveryTime.GetSqlValidDateTimeOrDefault(dateNow),
                 TimeAdded = Parameters.CurrentTimeProvider.GetCurrentUtcTime(),
                 ToAddresses = message.To,
