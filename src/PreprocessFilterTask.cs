@@ -3,7 +3,7 @@ using InterceptorContext;
 namespace BusinessRules.Scanning
 {
     /// <summary>
-    /// An simple implementation of the task
+    /// A simple implementation of the task
     /// </summary>
     /// <typeparam name="TMessage">The concrete message type.</typeparam>
     public sealed class PreprocessFilterTask<TMessage> : CoreTask<TMessage> where TMessage : IMessage

@@ -5,7 +5,7 @@ namespace BusinessRules.Scanning.Logging
     /// <summary>
     /// The stub instance to be used when filter logger shouldn't be used.
     /// </summary>
-    /// <typeparam name="TMessage">The type of teh message to be logger.</typeparam>
+    /// <typeparam name="TMessage">The type of the message to be logged.</typeparam>
     public sealed class FilterLoggerStub<TMessage> : IFilterLogger<TMessage>
         where TMessage : IMessage
     {
